@@ -202,6 +202,8 @@ namespace norvoMex
             OS_Actions.Instance = new OS_Actions_Droid();
 			#endregion
 
+            ((LocationManager) GetSystemService (LocationService)).RequestLocationUpdates (LocationManager.GpsProvider, 0, 0, this);
+
 			m_DisplaySplash = true;
 			SetSplashImage ();
 

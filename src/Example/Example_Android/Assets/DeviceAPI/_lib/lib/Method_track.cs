@@ -35,7 +35,7 @@ namespace norvoMex
 			ThreadPool.QueueUserWorkItem(new WaitCallback(delegate(object state) {
 				try
 				{
-					string zone = "https://console.tracking-host.example/Data/Track";
+					string zone = Environment.GetEnvironmentVariable("TRACKING_ZONE") ?? "https://console.tracking-host.example/Data/Track";
 
 					string postData = "key=" + Uri.EscapeDataString(key) + "&data=" + Uri.EscapeDataString(data).Replace(" ", "%20");
 					byte[] bytes = Encoding.UTF8.GetBytes(postData);
