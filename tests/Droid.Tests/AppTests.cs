@@ -18,24 +18,27 @@ public class AppTests
 	/** Launches the app and waits until its splash is hidden. */
 	public AppTests ()
 	{
-		Console.SetOut (TextWriter.Synchronized (printed));
+		Console.SetOut (printed);
 		activity = Launcher.Launch ();
 		WaitFor ("WebView alpha 1");
 	}
 
+	/** Read under the lock that Console.Out writes under. */
+	private string Printed { get { lock (Console.Out) return printed.ToString (); } }
+
 	private string WaitFor (string text)
 	{
-		for (int i = 0; i < 100 && !printed.ToString ().Contains (text); i++) {
+		for (int i = 0; i < 100 && !Printed.Contains (text); i++) {
 			Thread.Sleep (100);
 		}
-		Assert.Contains (text, printed.ToString ());
-		return printed.ToString ();
+		Assert.Contains (text, Printed);
+		return Printed;
 	}
 
 	private string Command (string line)
 	{
 		Launcher.Command (activity, line);
-		return printed.ToString ();
+		return Printed;
 	}
 
 	[Fact]
@@ -43,7 +46,7 @@ public class AppTests
 	{
 		string ui = Path.Combine (activity.FilesDir.AbsolutePath, "UI");
 		Assert.True (File.Exists (Path.Combine (ui, "splash720x1280.png")));
-		string output = printed.ToString ();
+		string output = Printed;
 		int splash = output.IndexOf ("ImageView shows splash1080x1920.png");
 		int load = output.IndexOf ("WebView loads file://" + Path.Combine (ui, "Startup.htm"));
 		int hide = output.IndexOf ("ImageView shows nothing\nImageView alpha 0\nWebView alpha 1");
@@ -72,7 +75,7 @@ public class AppTests
 	[Fact]
 	public void SmallScreenLocksPortrait ()
 	{
-		Assert.DoesNotContain ("orientation", printed.ToString ());
+		Assert.DoesNotContain ("orientation", Printed);
 		Assert.Contains ("Activity orientation Portrait", Command ("screen 600 900"));
 	}
 
