@@ -54,7 +54,7 @@ namespace Android.App
 		protected internal virtual void OnResume () { }
 		protected virtual void OnPause () { }
 		protected virtual void OnUserLeaveHint () { }
-		public virtual void OnBackPressed () => Console.WriteLine ("Activity finishes");
+		public virtual void OnBackPressed () { Console.WriteLine ("Activity finishes"); OnPause (); }
 		public virtual void OnWindowFocusChanged (bool hasFocus) { }
 		public virtual void OnConfigurationChanged (Configuration newConfig) { }
 
@@ -207,7 +207,7 @@ namespace Android.Graphics.Drawables
 
 namespace Android.Locations
 {
-	public enum Availability { Available = 2 }
+	public enum Availability { }
 
 	public interface ILocationListener
 	{
@@ -232,7 +232,8 @@ namespace Android.Locations
 
 		public void RequestLocationUpdates (string provider, long minTime, float minDistance, ILocationListener listener) => listeners.Add (listener);
 
-		/** The host hands a position fix to the registered listeners. */
+		public void RemoveUpdates (ILocationListener listener) => listeners.Remove (listener);
+
 		public void SetTestProviderLocation (string provider, Location loc) => listeners.ForEach (l => l.OnLocationChanged (loc));
 	}
 }
@@ -305,7 +306,7 @@ namespace Android.Widget
 
 namespace Android.Webkit
 {
-	public enum ClientError { Unknown = -1 }
+	public enum ClientError { }
 
 	public class WebSettings
 	{
@@ -363,6 +364,8 @@ namespace Android.Webkit
 
 namespace Java.IO
 {
+	public class IOException : Exception { }
+
 	public class File
 	{
 		public File (string path) => AbsolutePath = path;

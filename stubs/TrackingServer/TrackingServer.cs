@@ -10,7 +10,6 @@ using System.Web;
 var listener = new HttpListener ();
 listener.Prefixes.Add (args.Length > 0 ? args [0] : "http://127.0.0.1:5080/");
 listener.Start ();
-Console.WriteLine ("Listening on " + string.Join (" ", listener.Prefixes));
 while (true) {
 	HttpListenerContext context = listener.GetContext ();
 	var form = HttpUtility.ParseQueryString (new StreamReader (context.Request.InputStream).ReadToEnd ());

@@ -9,7 +9,6 @@ using System.Web;
 using norvoMex;
 using Xunit;
 
-/** The app launched on the stand-in device, driven by the launcher's commands. */
 public class AppTests
 {
 	private readonly StringWriter printed = new StringWriter ();
@@ -90,6 +89,8 @@ public class AppTests
 	{
 		CultureInfo.CurrentCulture = new CultureInfo ("fr-FR");
 		Assert.Contains ("javascript:onPositionChanged(48.85, 2.35)", Command ("gps 48.85 2.35"));
+		Command ("back");
+		Assert.EndsWith ("finishes\n", Command ("gps 1 2"));
 	}
 
 	/** Points TRACKING_ZONE at a listener on a free loopback port: the request it gets. */

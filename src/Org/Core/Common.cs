@@ -15,9 +15,7 @@ namespace norvoMex
 			return url.StartsWith ("deviceapi://", StringComparison.OrdinalIgnoreCase);
 		}
 
-		/// <summary>
-		/// Runs deviceapi://NAME?ARGS (URL-encoded JSON) and hands the result to the page.
-		/// </summary>
+		/** Runs deviceapi://NAME?ARGS (URL-encoded JSON) and hands the result to the page. */
 		public static void ExecuteDeviceAPICall (string url)
 		{
 			string name = url.Substring (12);

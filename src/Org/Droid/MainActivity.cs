@@ -202,8 +202,6 @@ namespace norvoMex
             OS_Actions.Instance = new OS_Actions_Droid();
 			#endregion
 
-            ((LocationManager) GetSystemService (LocationService)).RequestLocationUpdates (LocationManager.GpsProvider, 0, 0, this);
-
 			m_DisplaySplash = true;
 			SetSplashImage ();
 
@@ -248,6 +246,7 @@ namespace norvoMex
 		protected override void OnResume()
 		{
             SetOrientationLock();
+            ((LocationManager) GetSystemService (LocationService)).RequestLocationUpdates (LocationManager.GpsProvider, 0, 0, this);
 
 			if (DateTime.Now.Subtract(this.lastStartup).TotalHours > 6) {
 				if (DateTime.Now.Subtract(this.lastResign).TotalMinutes > 30)
@@ -273,6 +272,7 @@ namespace norvoMex
 		protected override void OnPause()
 		{
 			lastResign = DateTime.Now;
+			((LocationManager) GetSystemService (LocationService)).RemoveUpdates (this);
 			base.OnPause ();
 		}
 		protected override void OnUserLeaveHint()

@@ -11,7 +11,7 @@ namespace norvoMex
 		public static AssetManager Assets;
 		public static WebView m_WebView;
 
-		/** Copies the packaged assets, folders included, into the UI folder under the app's files. */
+		/** Copies the packaged assets, folders included, to FilesDir/UI. */
 		public override string UpdateAndExtractUI ()
 		{
 			string folder = Path.Combine (MainActivity.Instance.FilesDir.AbsolutePath, "UI");

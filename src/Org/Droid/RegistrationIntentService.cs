@@ -17,8 +17,12 @@ namespace norvoMex
 
 		protected override void OnHandleIntent (Intent intent)
 		{
-			string token = InstanceID.GetInstance (this).GetToken (SenderID, GoogleCloudMessaging.InstanceIdScope, null);
-			GcmPubSub.GetInstance (this).Subscribe (token, "/topics/global", null);
+			try {
+				string token = InstanceID.GetInstance (this).GetToken (SenderID, GoogleCloudMessaging.InstanceIdScope, null);
+				GcmPubSub.GetInstance (this).Subscribe (token, "/topics/global", null);
+			} catch (Java.IO.IOException) {
+				// offline: the next start registers again
+			}
 		}
 	}
 }
