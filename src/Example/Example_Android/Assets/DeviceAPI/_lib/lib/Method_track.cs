@@ -60,20 +60,17 @@ namespace norvoMex
 					}
 				}
 				catch(WebException e) {
-					string details = e.Status.ToString() + " " + e.Message;
-					Console.WriteLine(details);
+					Console.WriteLine(e.Status + " " + e.Message);
 
 					if(e.Response != null) {
 						using(var reader = new StreamReader(e.Response.GetResponseStream()))
 						{
-							string text = reader.ReadToEnd();
-							Console.WriteLine(text);
+							Console.WriteLine(reader.ReadToEnd());
 						}
 					}
 				}
 				catch(Exception e1) {
-					string details = e1.ToString();
-					Console.WriteLine(details);
+					Console.WriteLine(e1);
 				}
 			}));
 
