@@ -342,11 +342,8 @@ namespace norvoMex
 			} else if (url.StartsWith ("http") && !url.Contains ("console.galrira.")) {
 				Android.Content.Intent webIntent = new Android.Content.Intent (Android.Content.Intent.ActionView, Android.Net.Uri.Parse (url));
 				try { MainActivity.Instance.StartActivity (webIntent); }
-				catch (global::Android.Content.ActivityNotFoundException ex) {
-					if (ex != null) {
-						Android.Widget.Toast.MakeText (MainActivity.Instance, "Aucun navigateur n'a été trouvé pour ouvrir la page.", Android.Widget.ToastLength.Long).Show ();
-					}
-					ex = null;
+				catch (global::Android.Content.ActivityNotFoundException) {
+					Android.Widget.Toast.MakeText (MainActivity.Instance, "Aucun navigateur n'a été trouvé pour ouvrir la page.", Android.Widget.ToastLength.Long).Show ();
 				} catch {}
 				return true;
 			} else if (Common.IsDeviceAPIUrl (url)) {
