@@ -254,7 +254,7 @@ namespace Android.OS
 {
 	public class Bundle { }
 
-	public enum BuildVersionCodes { LollipopMr1 = 22 }
+	public enum BuildVersionCodes { Honeycomb = 11, JellyBean = 16, Kitkat = 19, LollipopMr1 = 22 }
 
 	public class Build
 	{

@@ -167,7 +167,7 @@ namespace norvoMex
 			MainActivity.Instance = this;
             SetContentView (Resource.Layout.Main);
 
-			 if ((int)global::Android.OS.Build.VERSION.SdkInt >= 19 && Debugger.IsAttached) {
+			 if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat && Debugger.IsAttached) {
 				Android.Webkit.WebView.SetWebContentsDebuggingEnabled (true);
             }
 
@@ -177,13 +177,13 @@ namespace norvoMex
             OS_Actions_Droid.m_WebView.Settings.JavaScriptEnabled = true;
             OS_Actions_Droid.m_WebView.SetWebViewClient (new CustomWebViewClient());
 
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 11)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
             {
                 OS_Actions_Droid.m_WebView.Settings.AllowContentAccess = true;
             }
             OS_Actions_Droid.m_WebView.Settings.AllowFileAccess = true;
 
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 16)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
             {
                 OS_Actions_Droid.m_WebView.Settings.AllowFileAccessFromFileURLs = true;
                 OS_Actions_Droid.m_WebView.Settings.AllowUniversalAccessFromFileURLs = true;
